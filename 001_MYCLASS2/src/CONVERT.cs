@@ -46,7 +46,7 @@ namespace MY_CLASS2
         /// Accepts any text bool.TryParse takes, otherwise true only when the value converts to
         /// byte 1.
         /// </summary>
-        public static bool TO_BOOL(object value)
+        public static bool TO_BOOL(this object value)
         {
             if (value == null) { return false; }
             bool returnVal = false;
@@ -85,7 +85,7 @@ namespace MY_CLASS2
         /// Converts to Int64 first, which fails for text with a decimal point, and keeps only the
         /// low byte, so 300 becomes 44 on a little-endian machine.
         /// </summary>
-        public static byte TO_BYTE(object value)
+        public static byte TO_BYTE(this object value)
         {
             if (value == null) { return 0; }
             if (value.GetType() == typeof(bool))
@@ -111,7 +111,7 @@ namespace MY_CLASS2
             Int16.TryParse(returnVal.ToString(), out result);
             return result;
         }
-        public static UInt16 TO_UInt16(object value)
+        public static UInt16 TO_UInt16(this object value)
         {
             if (value == null) { return (UInt16)0; }
             if (value.GetType() == typeof(bool))
@@ -124,7 +124,7 @@ namespace MY_CLASS2
             UInt16.TryParse(returnVal.ToString(), out result);
             return result;
         }
-        public static Int32 TO_Int32(object value)
+        public static Int32 TO_Int32(this object value)
         {
             if (value == null) { return 0; }
             if (value.GetType() == typeof(bool))
@@ -218,7 +218,7 @@ namespace MY_CLASS2
 
 
 
-        public static string TO_STRING(object value)
+        public static string TO_STRING(this object value)
         {
             try
             {
