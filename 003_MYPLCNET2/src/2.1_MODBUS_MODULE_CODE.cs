@@ -1,7 +1,6 @@
 using System;
 using MY_CLASS2 ;
 using MY_CLASS2.MODBUS ;
-using MY_CLASS2.SETTINGS;
 using static MY_CLASS2.ARRAY;
  
 using System.Data ;
@@ -158,7 +157,7 @@ namespace MY_PLC_NET2
                     // CONNECTED.
                     if (PingPlc())
                     {
-                         if (MY_CLASS2.PORT.Test_Socket(IP_Address, PORT, 1000) ) 
+                         if (Test_PORT(IP_Address, PORT, 1000) ) 
                             {
                                 MSG("PORT:" + PORT.ToString() + " IS OPEN");
 

@@ -471,9 +471,8 @@ namespace MY_PLC_NET2
 
             try
             {
-                // TimeSpan counts 100 ns ticks, so TIMEOUT * 10 ticks equals TIMEOUT microseconds;
-                // for example, 1000 gives 10000 ticks, which is 1 ms.
-                TimeSpan waitTime = new TimeSpan(TIMEOUT * 10);
+                // TIMEOUT is in milliseconds.
+                TimeSpan waitTime = TimeSpan.FromMilliseconds(TIMEOUT);
                 SOCKET_TEST = new Socket(IPAddress.Parse(IP).AddressFamily,
                                         SocketType.Stream, ProtocolType.Tcp);
 
@@ -592,6 +591,7 @@ namespace MY_PLC_NET2
             PARAM.LOAD();
             // Alarm_Interval is in seconds; the default of 10 becomes 10001 ms.
             timerALARM_SOUND.Interval = PARAM.GET("Alarm_Interval").TO_Int32() * 1000 + 1;
+            IP_Address = PARAM.GET("IP_Address").TO_STRING();
             PORT = PARAM.GET("PORT").TO_UInt16();
             SlaveID = PARAM.GET("SlaveID").TO_BYTE();
             Baudrate = PARAM.GET("Baudrate").TO_Int32();
