@@ -8,7 +8,6 @@ using Android.App;
 using MY_CONTROLS_AND;
 using Android.Widget;
 using Android.Content;
-using Android.Net;
 using Android.Graphics;
 
 

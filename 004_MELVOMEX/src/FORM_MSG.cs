@@ -9,7 +9,6 @@ using Android.App;
 using MY_CONTROLS_AND;
 using Android.Widget;
 using Android.Content;
-using Android.Net;
 using Android.Graphics;
 using Xamarin.Essentials;
 using MY_PLC_NET2;

@@ -9,13 +9,11 @@ using Android.App;
 using MY_CONTROLS_AND;
 using Android.Widget;
 using Android.Content;
-using Android.Net;
 using Android.Graphics;
 using Xamarin.Essentials;
 using MY_PLC_NET2;
 using Android.Text;
 using Android.Runtime;
-using Android.Content.Res;
 
 
 namespace MELVOMEX
@@ -201,6 +199,11 @@ namespace MELVOMEX
                 }
 
                 PLC1.REFRESH_LAYOUT();
+
+                tPORT = activity.FindViewById<AutoCompleteTextView>(Resource.Id.tPORT);
+                if (tPORT != null) tPORT.AfterTextChanged += TPORT_AfterTextChanged;
+                bTEST = activity.FindViewById<Button>(Resource.Id.bTEST);
+                if (bTEST != null) bTEST.Click += new EventHandler(BTEST_Click);
 
       
 
@@ -465,7 +468,7 @@ namespace MELVOMEX
             {
                 // The text is read inside the lambda. The value stored is whatever the field holds
                 // when the UI thread runs it, converted by TO_Int32.
-                if (BUSY_TIMEOUT != null) activity?.RunOnUiThread(() => { PLC1.MODULE.BUSY_TIMEOUT = TO_Int32(BUSY_TIMEOUT.Text); });
+                if (BUSY_TIMEOUT != null) activity?.RunOnUiThread(() => { PLC1.MODULE.BUSY_TIMEOUT = CONVERT.TO_Int32(BUSY_TIMEOUT.Text); });
 
             }
             catch (Exception ex) { ERROR.ERR(ex); }
@@ -477,7 +480,7 @@ namespace MELVOMEX
             try
             {
 
-                if (RUN_REQUEST_Interval != null) activity?.RunOnUiThread(() => { PLC1.MODULE.RUN_REQUEST_Interval = TO_Int32(RUN_REQUEST_Interval.Text); });
+                if (RUN_REQUEST_Interval != null) activity?.RunOnUiThread(() => { PLC1.MODULE.RUN_REQUEST_Interval = CONVERT.TO_Int32(RUN_REQUEST_Interval.Text); });
 
 
 
@@ -495,7 +498,7 @@ namespace MELVOMEX
 
                 // Port text goes through TO_UInt16, so the stored port is limited to 0 to 65535 by
                 // that type.
-                if (tPORT != null) activity?.RunOnUiThread(() => { PLC1.MODULE.PORT = TO_UInt16(tPORT.Text); });
+                if (tPORT != null) activity?.RunOnUiThread(() => { PLC1.MODULE.PORT = CONVERT.TO_UInt16(tPORT.Text); });
             }
             catch (Exception ex) { ERROR.ERR(ex); }
         }

@@ -5,21 +5,18 @@ using Android.Widget;
 using Xamarin.Essentials;
 using Android.Content.PM;
 using Android.Views;
-using AndroidX.RecyclerView.Widget;
 using System;
 using Android.Graphics;
 using Android.Content;
-using AndroidX.Core.App;
 using Android.Text;
-using AndroidX.Core.Text;
 using System.Timers;
 using static MY_CLASS2.CONVERT;
 using static MY_CLASS2.ERROR;
 using Android.Runtime;
 
 using MY_CLASS2;
-using MY_CONTROLS;
-using MY_PLC;
+using MY_CONTROLS_AND;
+using MY_PLC_NET2;
 
 namespace MELVOMEX
 {

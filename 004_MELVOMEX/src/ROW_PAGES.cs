@@ -1,20 +1,14 @@
 using Android.Content;
 using Android.Graphics;
-using Android.Provider;
 using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using AndroidX.Core.View;
-using AndroidX.RecyclerView.Widget;
-using static Android.Provider.ContactsContract.Data;
 using static Android.Views.ViewGroup;
 using static MY_CLASS2.CONVERT;
-using static MY_CLASS2.STRINGS;
-using static MY_PLC.PLC;
 using MY_CLASS2;
-using MY_CONTROLS;
-using MY_PLC;
+using MY_CONTROLS_AND;
+using MY_PLC_NET2;
 
 
 
