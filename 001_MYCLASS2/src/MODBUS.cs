@@ -33,8 +33,8 @@ namespace MY_CLASS2.MODBUS
 
         // Exception codes of this side: a request sent while not connected, and a send or
         // receive that fails.
-        public const byte EXCEPTION_NOT_CONNECTED = 253;
-        public const byte EXCEPTION_CONNECTION_LOST = 254;
+        const byte EXCEPTION_NOT_CONNECTED = 253;
+        const byte EXCEPTION_CONNECTION_LOST = 254;
 
         Socket SOCKET;
         readonly object SEND_LOCK = new object();
