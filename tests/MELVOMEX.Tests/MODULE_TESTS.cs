@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -58,17 +59,19 @@ namespace MELVOMEX.Tests
             MODULE.SAVE_REQUEST(ModbusFunctionCode.WriteSingleRegister, 5, 1, 0x1234);
             MODULE.SAVE_REQUEST(ModbusFunctionCode.WriteSingleCoil, 3, 1, 1);
             MODULE.WRITE_REQUEST.PUSH(new MODBUS_REQUEST_CLASS { FUNCTION = ModbusFunctionCode.WriteMultipleRegister, ADDRESS = 10, DATAS = new ushort[] { 7, 8, 65535 } });
+            MODULE.WRITE_REQUEST.PUSH(new MODBUS_REQUEST_CLASS { FUNCTION = ModbusFunctionCode.WriteMultipleCoil, ADDRESS = 20, COUNT = 10, DATAS = new ushort[] { 0x0205 } });
             Assert.True(DEVICE.WAIT(() => MODULE.WRITE_REQUEST.POINTER <= 0 && !MODULE.PORT_BUSY));
 
             Assert.True(DEVICE.WAIT(() =>
             {
                 MODULE.SAVE_REQUEST(ModbusFunctionCode.ReadHoldingRegister, 0, 13, 0);
-                MODULE.SAVE_REQUEST(ModbusFunctionCode.ReadCoils, 0, 5, 0);
+                MODULE.SAVE_REQUEST(ModbusFunctionCode.ReadCoils, 0, 31, 0);
                 return MODULE.HOLD_REGISTERS != null && MODULE.COILS != null
-                    && MODULE.HOLD_REGISTERS[5] == 0x1234 && MODULE.HOLD_REGISTERS[12] == 65535 && MODULE.COILS[3];
+                    && MODULE.HOLD_REGISTERS[5] == 0x1234 && MODULE.HOLD_REGISTERS[12] == 65535 && MODULE.COILS[3] && MODULE.COILS[29];
             }), MODULE.ALL_ERR_MESSAGES);
             Assert.Equal(new ushort[] { 7, 8 }, MODULE.HOLD_REGISTERS[10..12]);
-            Assert.False(MODULE.COILS[2]);
+            Assert.Equal(new[] { false, true, false, true, false, true, false, false, false, false, false, false, true },
+                MODULE.COILS[2..4].Concat(MODULE.COILS[19..30]));
             Assert.Equal(0, MODULE.EXCEPTION_ALL_COUNT);
             MODULE.DISCONNECT();
         }
