@@ -51,11 +51,12 @@ namespace PHONE
         {
             string[] WORDS = LINE.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             string OUTPUT = "";
+            Dictionary<int, string> NAMES = IDS();
             ON_UI_THREAD(ACTIVITY, () =>
             {
-                if (WORDS[0] == "show") { OUTPUT = SHOW(ACTIVITY.ContentView, new StringBuilder()).ToString(); return; }
+                if (WORDS[0] == "show") { OUTPUT = SHOW(ACTIVITY.ContentView, NAMES, new StringBuilder()).ToString(); return; }
                 if (!new[] { "click", "type", "check" }.Contains(WORDS[0]) || WORDS.Length < 2) { OUTPUT = "unknown command: " + LINE.Trim() + "\n"; return; }
-                View VIEW = IDS().Where(I => I.Value == WORDS[1]).Select(I => ACTIVITY.FindViewById<View>(I.Key)).FirstOrDefault(V => V != null);
+                View VIEW = NAMES.Where(I => I.Value == WORDS[1]).Select(I => ACTIVITY.FindViewById<View>(I.Key)).FirstOrDefault(V => V != null);
                 if (VIEW == null) { OUTPUT = "unknown id: " + WORDS[1] + "\n"; return; }
                 if (WORDS[0] == "click") { VIEW.PerformClick(); }
                 else if (WORDS[0] == "type" && VIEW is EditText FIELD)
@@ -74,17 +75,17 @@ namespace PHONE
         /// <summary>
         /// id name, type, text, text colour, background colour, checked.
         /// </summary>
-        static StringBuilder SHOW(View VIEW, StringBuilder OUTPUT)
+        static StringBuilder SHOW(View VIEW, Dictionary<int, string> NAMES, StringBuilder OUTPUT)
         {
             if (VIEW == null) { return OUTPUT; }
             TextView TEXT = VIEW as TextView;
-            OUTPUT.Append(IDS().GetValueOrDefault(VIEW.Id, "-")).Append(' ').Append(VIEW.GetType().Name)
+            OUTPUT.Append(NAMES.GetValueOrDefault(VIEW.Id, "-")).Append(' ').Append(VIEW.GetType().Name)
                 .Append(" \"").Append(TEXT?.Text.Replace("\n", "\\n").Replace("\r", "\\r")).Append("\" ")
                 .Append(TEXT?.TextColor?.ToString() ?? "-").Append(' ').Append(VIEW.BackgroundColor?.ToString() ?? "-")
                 .Append(VIEW is CompoundButton BOX ? (BOX.Checked ? " checked" : " unchecked") : "").Append('\n');
             if (VIEW is ViewGroup GROUP)
             {
-                for (int i = 0; i < GROUP.ChildCount; i++) { SHOW(GROUP.GetChildAt(i), OUTPUT); }
+                for (int i = 0; i < GROUP.ChildCount; i++) { SHOW(GROUP.GetChildAt(i), NAMES, OUTPUT); }
             }
             return OUTPUT;
         }
