@@ -120,8 +120,8 @@ namespace MY_CLASS2
 
         #region "FIFO BUFFER ARRAY"
         /// <summary>
-        /// Shift-based queue of objects. POINTER is public and is the next write slot; after a pop
-        /// of the only remaining item it is -1, and a push at -1 writes slot 0.
+        /// Shift-based queue of objects. POINTER is public and is the next write slot, so it counts the
+        /// items; a pop on an empty buffer makes it -1, and a push at -1 writes slot 0.
         /// </summary>
         public class FIFO_BUFFER
         {
@@ -146,22 +146,22 @@ namespace MY_CLASS2
                     if (buffer == null) { return; }
                     if (POINTER < 0)
                     {
-                        POINTER = 0;
+                        POINTER = 1;
                         buffer[0] = item;
                         return;
                     }
-                    else if (POINTER < buffer_end)
+                    else if (POINTER <= buffer_end)
                     {
                         buffer[POINTER] = item;
                         POINTER++;
                         return;
                     }
-                    else if (POINTER >= buffer_end)
+                    else if (POINTER > buffer_end)
                     {
                         // When full, every item moves down one slot, dropping the item at slot 0,
                         // and the new item takes the last slot.
                         MOVE_UP_ITEMS();
-                        POINTER = buffer_end;
+                        POINTER = buffer_end + 1;
                         buffer[buffer_end] = item;
                         return;
                     }
@@ -200,7 +200,7 @@ namespace MY_CLASS2
                 catch (Exception EX) { ERROR.ERR(EX); return null; }
             }
             /// <summary>
-            /// Moves every slot down by one; the last slot keeps its old value.
+            /// Moves every slot down by one and empties the last slot.
             /// </summary>
             void MOVE_UP_ITEMS()
             {
@@ -212,6 +212,7 @@ namespace MY_CLASS2
                     {
                         buffer[i - 1] = buffer[i];
                     }
+                    buffer[buffer.Length - 1] = null;
                 }
                 catch (Exception EX) { ERROR.ERR(EX.Message); }
             }

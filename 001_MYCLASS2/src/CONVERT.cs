@@ -57,7 +57,7 @@ namespace MY_CLASS2
         }
         /// <summary>
         /// Takes only the first byte of the value's byte form, so 0x141 gives 0x41 on a
-        /// little-endian machine.
+        /// little-endian machine. A one-letter text gives that letter.
         /// </summary>
         public static char TO_CHAR(object value)
         {
@@ -67,6 +67,7 @@ namespace MY_CLASS2
                 if ((bool)value) { return (char)1; }
                 return '\0';
             }
+            if (value.GetType() == typeof(string) && value.ToString().Length == 1) { return value.ToString()[0]; }
             byte[] _B = TO_BYTE_ARRAY(value);
             return (char)_B[0];
         }
@@ -78,7 +79,7 @@ namespace MY_CLASS2
                 if ((bool)value) { return (sbyte)1; }
                 return (sbyte)0;
             }
-            byte[] _B = TO_BYTE_ARRAY(value);
+            byte[] _B = TO_BYTE_ARRAY(TO_Int64(value));
             return (sbyte)_B[0];
         }
         /// <summary>

@@ -34,7 +34,7 @@ namespace MY_CLASS2
                     if (bigString.Length <= 0) { return dataTable; }
                     // Line breaks and semicolons are both treated as separators, so all cells form
                     // one flat list that is cut into rows by column count.
-                    string[] data = bigString.Split(new string[] { ";", "\r\n" }, StringSplitOptions.None);
+                    string[] data = bigString.Split(new string[] { ";", "\r\n", "\n" }, StringSplitOptions.None);
                     if (data.Length == 0) { return dataTable; }
 
                     // Integer division drops an incomplete last row. With 3 columns and 7 cells, 2

@@ -45,7 +45,7 @@ namespace MY_CLASS2
 
                 ERROR += "| FUN=" + callingMethod + "| FILE=" + callingFilePath
                     + "| LINE=" + callingFileLineNumber.ToString();
-                ERRORS = SYS.DateTime.Now.ToString("HH:mm:ss") + ":" + ERROR + "\n\r" + ERRORS;
+                ERRORS = SYS.DateTime.Now.ToString("HH:mm:ss") + ":" + ERROR + "\r\n" + ERRORS;
 
                 // The callback gets only this entry, not the whole log.
                 ERROR_FUNCTION_AT_YOUR_PROJECT?.Invoke(ERROR);

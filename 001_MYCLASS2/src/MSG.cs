@@ -13,7 +13,7 @@ namespace MY_CLASS2
             {
                 // Over 1000 characters the log is cut to its 800 newest characters.
                 if (MESSAGE.Length > 1000) { MESSAGE = MESSAGE.Remove(800); }
-                MESSAGE = DateTime.Now.ToString("HH:mm:ss") + ":" + _MSG.ToString() + "\n\r" + MESSAGE;
+                MESSAGE = DateTime.Now.ToString("HH:mm:ss") + ":" + _MSG.ToString() + "\r\n" + MESSAGE;
 
                 // Unlike ERROR, the callback gets the whole log, not just the new message.
                 MESSAGE_FUNCTION_AT_YOUR_PROJECT?.Invoke(MESSAGE.ToString());

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using MY_CLASS2;
@@ -47,6 +48,9 @@ namespace MELVOMEX.Tests
             Assert.Equal(false, CONVERT.TO_TYPE(null, PlcTypeCode.BOOL));
             Assert.Equal((UInt32)3, CONVERT.TO_TYPE("3", PlcTypeCode.BIT));
             Assert.Null(CONVERT.TO_TYPE("x", PlcTypeCode.Empty));
+            Assert.Equal((sbyte)-5, CONVERT.TO_TYPE("-5", PlcTypeCode.SByte));
+            Assert.Equal((sbyte)7, CONVERT.TO_TYPE(7.0, PlcTypeCode.SByte));
+            Assert.Equal('A', CONVERT.TO_TYPE("A", PlcTypeCode.Char));
 
             Assert.Equal((UInt16)0, "70000".TO_UInt16());
             Assert.Equal((UInt16)3, "2.5".TO_UInt16() + "3".TO_UInt16() - 2);
@@ -61,26 +65,32 @@ namespace MELVOMEX.Tests
         public void FIFO_KEEPS_ORDER_AND_DROPS_THE_OLDEST_WHEN_FULL()
         {
             ARRAY.FIFO_BUFFER FIFO = new ARRAY.FIFO_BUFFER(4);
-            foreach (string ITEM in new[] { "a", "b", "c" }) { FIFO.PUSH(ITEM); }
+            foreach (string ITEM in new[] { "a", "b", "c", "d" }) { FIFO.PUSH(ITEM); }
             FIFO.PUSH(null);
-            Assert.Equal(3, FIFO.POINTER);
+            Assert.Equal(4, FIFO.POINTER);
             Assert.Equal("a", FIFO.POP());
             Assert.Equal("b", FIFO.POP());
-            FIFO.PUSH("d");
-            FIFO.PUSH("e");
-            FIFO.PUSH("f");
-            Assert.Equal("d", FIFO.POP());
-            Assert.Equal("e", FIFO.POP());
+            foreach (string ITEM in new[] { "e", "f", "g" }) { FIFO.PUSH(ITEM); }
+            Assert.Equal(new object[] { "d", "e", "f", "g", null }, Enumerable.Range(0, 5).Select(i => FIFO.POP()));
+            FIFO.PUSH("h");
+            FIFO.PUSH("i");
+            Assert.Equal("h", FIFO.POP());
+            Assert.Equal("i", FIFO.POP());
         }
 
         [Fact]
         public void CSV_LOAD_CUTS_CELLS_INTO_ROWS_AND_DATATABLE_FINDS_THEM()
         {
             string FILE = Path.GetTempFileName();
-            File.WriteAllText(FILE, "A;B;C\r\n1;2;3\r\n4;5;6\r\n7");
-            DataTable TABLE = CSV.LOAD(FILE);
+            DataTable TABLE = null;
+            foreach (string END in new[] { "\n", "\r\n" })
+            {
+                File.WriteAllText(FILE, "A;B;C" + END + "1;2;3" + END + "4;5;6" + END + "7");
+                TABLE = CSV.LOAD(FILE);
+                Assert.Equal(2, TABLE.Rows.Count);
+                Assert.Equal("4", DATATABLE.GET_VALUE(TABLE, 1, "A"));
+            }
             File.Delete(FILE);
-            Assert.Equal(2, TABLE.Rows.Count);
             Assert.Equal(1, DATATABLE.FIND_INDEX(TABLE, "B", "5"));
             Assert.Equal(-1, DATATABLE.FIND_INDEX(TABLE, "B", 5));
             Assert.Equal(-1, DATATABLE.FIND_INDEX(TABLE, "B", "9"));
