@@ -262,6 +262,8 @@ namespace MY_PLC_NET2
             _REQUSET.ADDRESS = address  ; 
             _REQUSET.COUNT = count ; 
             _REQUSET.DATA =  data   ; 
+            // The multiple writes send DATAS: one register, or up to 16 coils as the bits of data.
+            _REQUSET.DATAS = new UInt16[] { data };
             _REQUSET.REQUEST_NUMBER += 1 ;
 
 
@@ -435,7 +437,7 @@ namespace MY_PLC_NET2
                 Master.WriteMultipleCoils(1, 1, Address, count, bufferUshort);
                 MSG_DEBUG("W.P:" + WRITE_REQUEST.POINTER.ToString() + " | WriteMultipleCOIL(" + Address.ToString() + " , " + data.ToString());
             }
-            catch { };
+            catch (Exception X) { ERR("MODBUS_MODULE_CODE.WriteMultipleCOIL() |" + X.Message); };
 
         }
         void WriteMultipleReg2(ushort StartAddress, ushort[] write_data)
@@ -492,7 +494,8 @@ namespace MY_PLC_NET2
 
 
                 // Data is stored only while no fault message has been counted. That counter is
-                // reset only when repeated errors force a reconnect.
+                // reset by a reply that matches its request, or when repeated errors force a
+                // reconnect.
                 if (FAULT_MESSAGE_COUNT == 0)
                 {
                     switch ((ModbusFunctionCode)RECIVED_FUNCTION)
@@ -709,13 +712,13 @@ namespace MY_PLC_NET2
             #region "CHECK COMINATION"
 
 
-            if (RECIVED_FUNCTION == ModbusFunctionCode.ReadCoils && RECIVED_FUNCTION == ModbusFunctionCode.ReadDiscreteInputs)
+            if (RECIVED_FUNCTION == ModbusFunctionCode.ReadCoils || RECIVED_FUNCTION == ModbusFunctionCode.ReadDiscreteInputs)
             {
 
-                if (_FUNCTION == _RECIVED_FUNCTION && this.REQUEST_COUNT == RECIVED_VALUES.Length)
+                if (_FUNCTION == _RECIVED_FUNCTION && BIT.COUNT_IS_MATCH(RECIVED_VALUES.Length, this.REQUEST_COUNT))
                 {
                   
-
+                    FAULT_MESSAGE_COUNT = 0;
                     ALARM = false;
                 }
             }
@@ -725,7 +728,7 @@ namespace MY_PLC_NET2
                 if (_FUNCTION == _RECIVED_FUNCTION && this.REQUEST_COUNT == RECIVED_VALUES.Length / 2)
                 {
                  
-
+                    FAULT_MESSAGE_COUNT = 0;
 
                     ALARM = false;
                 }

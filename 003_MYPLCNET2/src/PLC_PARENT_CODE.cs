@@ -70,7 +70,9 @@ namespace MY_PLC_NET2
         /// </summary>
         public void START()
         {
-
+            // A second START does nothing: the first one has attached the handlers and loaded the
+            // settings.
+            if (STARTED) return;
             timerFIRSTTIME.Start();
             MSG("START");
         }
@@ -432,7 +434,7 @@ namespace MY_PLC_NET2
 
             try
             {
-                Ping pingSender = new Ping();
+                using Ping pingSender = new Ping();
                 // Waits up to 10000 ms. A null reply or an empty status counts as unreachable.
                 PingReply reply = pingSender.Send(IP_Address, 10000);
                 string ss = "";
@@ -503,6 +505,7 @@ namespace MY_PLC_NET2
                 MSG(ex.ToString());
                 return false;
             }
+            finally { if (SOCKET_TEST != null) SOCKET_TEST.Close(); }
         }
 
 
@@ -611,11 +614,10 @@ namespace MY_PLC_NET2
             try
             {
                 Boolean ALARMSOUNDenabled = true;
-                // The enabled flag is read, but the error event is raised on every tick either
-                // way.
+                // The error event is raised only while the alarm sound is enabled and the alarm is on.
                 if (PARAM != null) ALARMSOUNDenabled = PARAM.GET("ALARM_SOUND_enabled").TO_BOOL();
                 string SOUND = "SSSS";
-                EVENT_ERROR?.Invoke(SOUND, EventArgs.Empty);
+                if (ALARMSOUNDenabled && _ALARM) EVENT_ERROR?.Invoke(SOUND, EventArgs.Empty);
             }
             catch (Exception ex)
             {

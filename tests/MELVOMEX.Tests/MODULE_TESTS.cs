@@ -60,18 +60,21 @@ namespace MELVOMEX.Tests
             MODULE.SAVE_REQUEST(ModbusFunctionCode.WriteSingleCoil, 3, 1, 1);
             MODULE.WRITE_REQUEST.PUSH(new MODBUS_REQUEST_CLASS { FUNCTION = ModbusFunctionCode.WriteMultipleRegister, ADDRESS = 10, DATAS = new ushort[] { 7, 8, 65535 } });
             MODULE.WRITE_REQUEST.PUSH(new MODBUS_REQUEST_CLASS { FUNCTION = ModbusFunctionCode.WriteMultipleCoil, ADDRESS = 20, COUNT = 10, DATAS = new ushort[] { 0x0205 } });
+            MODULE.SAVE_REQUEST(ModbusFunctionCode.WriteMultipleRegister, 30, 1, 4321);
+            MODULE.SAVE_REQUEST(ModbusFunctionCode.WriteMultipleCoil, 40, 3, 5);
             Assert.True(DEVICE.WAIT(() => MODULE.WRITE_REQUEST.POINTER <= 0 && !MODULE.PORT_BUSY));
 
             Assert.True(DEVICE.WAIT(() =>
             {
-                MODULE.SAVE_REQUEST(ModbusFunctionCode.ReadHoldingRegister, 0, 13, 0);
-                MODULE.SAVE_REQUEST(ModbusFunctionCode.ReadCoils, 0, 31, 0);
-                return MODULE.HOLD_REGISTERS != null && MODULE.COILS != null
-                    && MODULE.HOLD_REGISTERS[5] == 0x1234 && MODULE.HOLD_REGISTERS[12] == 65535 && MODULE.COILS[3] && MODULE.COILS[29];
+                MODULE.SAVE_REQUEST(ModbusFunctionCode.ReadHoldingRegister, 0, 31, 0);
+                MODULE.SAVE_REQUEST(ModbusFunctionCode.ReadCoils, 0, 43, 0);
+                return MODULE.HOLD_REGISTERS != null && MODULE.COILS != null && MODULE.HOLD_REGISTERS[5] == 0x1234
+                    && MODULE.HOLD_REGISTERS[12] == 65535 && MODULE.HOLD_REGISTERS[30] == 4321 && MODULE.COILS[3] && MODULE.COILS[29] && MODULE.COILS[42];
             }), MODULE.ALL_ERR_MESSAGES);
             Assert.Equal(new ushort[] { 7, 8 }, MODULE.HOLD_REGISTERS[10..12]);
             Assert.Equal(new[] { false, true, false, true, false, true, false, false, false, false, false, false, true },
                 MODULE.COILS[2..4].Concat(MODULE.COILS[19..30]));
+            Assert.True(MODULE.COILS[40] && !MODULE.COILS[41]);
             Assert.Equal(0, MODULE.EXCEPTION_ALL_COUNT);
             MODULE.DISCONNECT();
         }
@@ -86,6 +89,46 @@ namespace MELVOMEX.Tests
             Assert.Equal(0, MODULE.EXCEPTION_CONNECTION_COUNT);
             Assert.Equal(PLC_PARENT_CODE.STATUS_ENUM.CONNECTED, MODULE.STATUS);
             MODULE.DISCONNECT();
+        }
+
+        [Fact]
+        public void A_FAULT_MESSAGE_DOES_NOT_STOP_THE_REPLIES_AFTER_IT()
+        {
+            // A device whose first reply has a byte count that does not fit; every later read of
+            // input registers is answered with 9s.
+            TcpListener LISTENER = new TcpListener(IPAddress.Loopback, 0);
+            LISTENER.Start();
+            Task.Run(() =>
+            {
+                for (int N = 0; ; )
+                {
+                    using Socket S = LISTENER.AcceptSocket();
+                    byte[] REQUEST = new byte[12];
+                    while (S.Receive(REQUEST) == 12)
+                    {
+                        byte[] REPLY = new byte[9 + 2 * REQUEST[11]];
+                        Array.Copy(REQUEST, REPLY, 8);
+                        REPLY[5] = (byte)(REPLY.Length - 6);
+                        REPLY[8] = (byte)(2 * REQUEST[11] + (N++ == 0 ? 1 : 0));
+                        for (int i = 10; i < REPLY.Length; i += 2) { REPLY[i] = 9; }
+                        S.Send(REPLY);
+                    }
+                }
+            });
+            MODBUS_MODULE_CODE MODULE = new MODBUS_MODULE_CODE();
+            MODULE.TRY_TO_CONNECT_Interval = 100;
+            MODULE.RUN_REQUEST_Interval = 20;
+            MODULE.INPUT_REGISTER_COUNT = 10;
+            MODULE.event_READ_PLC += (s, e) => MODULE.READ_IR(0, 3);
+            MODULE.START();
+            Assert.True(DEVICE.WAIT(() => MODULE.PORT == DEVICE.PORT));
+            MODULE.PORT = (ushort)((IPEndPoint)LISTENER.LocalEndpoint).Port;
+            MODULE.ENABLE = true;
+            MODULE.TRY_TO_CONNECT();
+            Assert.True(DEVICE.WAIT(() => MODULE.INPUT_REGISTERS[2] == 9), MODULE.MESSAGES + MODULE.ALL_ERR_MESSAGES);
+            Assert.Contains("FAULT MESSAGE:BAD REPLY", MODULE.ALL_ERR_MESSAGES);
+            MODULE.DISCONNECT();
+            LISTENER.Stop();
         }
 
         [Fact]
