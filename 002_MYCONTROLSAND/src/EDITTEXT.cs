@@ -91,8 +91,12 @@ namespace MY_CONTROLS_AND
             CHANGED = true;
         }
 
+        /// <summary>
+        /// Every key goes on to the field, so typing and deleting still work.
+        /// </summary>
         private void CONTROL_KeyPress(object sender, Android.Views.View.KeyEventArgs e)
         {
+            e.Handled = false;
             if (EVENT_BLOCK == true) { return; }                     // EVENT_BLOCK == TRUE
 
             if (e.KeyCode == Keycode.Enter)
@@ -124,11 +128,13 @@ namespace MY_CONTROLS_AND
                 S = "";
                 if (VALUE != null) { S = VALUE.ToString(); }
                 // The text is written only when it differs, to avoid a needless text change.
-                // EVENT_BLOCK is reset right after the post rather than after the lambda runs.
-                activity.RunOnUiThread(() => { if (this.Text != S) { this.Text = S; } });
-
-                EVENT_BLOCK = false;
-                CHANGED = false;
+                // EVENT_BLOCK is reset once the text is written on the UI thread.
+                activity.RunOnUiThread(() =>
+                {
+                    if (this.Text != S) { this.Text = S; }
+                    EVENT_BLOCK = false;
+                    CHANGED = false;
+                });
             }
             catch (Exception)
             {

@@ -39,7 +39,7 @@ namespace Android.Text
 
 namespace Android.Views
 {
-    public enum Keycode { Enter = 66 }
+    public enum Keycode { Enter = 66, Del = 67 }
 
     /// <summary>
     /// The android:id and android:text of a layout element.
@@ -68,12 +68,25 @@ namespace Android.Views
         public bool PerformClick() { Click?.Invoke(this, EventArgs.Empty); return true; }
         public bool RequestFocus() { FocusChange?.Invoke(this, new FocusChangeEventArgs(true)); return true; }
         public void ClearFocus() { FocusChange?.Invoke(this, new FocusChangeEventArgs(false)); }
-        public bool OnKeyDown(Keycode keyCode) { KeyPress?.Invoke(this, new KeyEventArgs(keyCode)); return true; }
+
+        /// <summary>
+        /// A key that a KeyPress handler leaves Handled goes no further; else the view's own
+        /// handling takes it.
+        /// </summary>
+        public bool OnKeyDown(Keycode keyCode)
+        {
+            KeyEventArgs E = new KeyEventArgs(keyCode);
+            KeyPress?.Invoke(this, E);
+            return (KeyPress != null && E.Handled) || ON_KEY(keyCode);
+        }
+
+        protected virtual bool ON_KEY(Keycode keyCode) { return false; }
 
         public class KeyEventArgs : EventArgs
         {
             public KeyEventArgs(Keycode keyCode) { KeyCode = keyCode; }
             public Keycode KeyCode { get; private set; }
+            public bool Handled { get; set; } = true;
         }
 
         public class FocusChangeEventArgs : EventArgs

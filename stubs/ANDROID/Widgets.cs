@@ -37,6 +37,16 @@ namespace Android.Widget
         public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
         public EditText(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs) { }
         public EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(null, null) { }
+
+        /// <summary>
+        /// Del deletes the last character.
+        /// </summary>
+        protected override bool ON_KEY(Keycode keyCode)
+        {
+            if (keyCode != Keycode.Del || Text == "") { return false; }
+            Text = Text.Substring(0, Text.Length - 1);
+            return true;
+        }
     }
 
     public class AutoCompleteTextView : EditText

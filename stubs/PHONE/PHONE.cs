@@ -2,7 +2,8 @@
 // commands from standard input, one a line, each run on the UI thread:
 //   show            prints the screen, one view a line
 //   click ID        clicks the view
-//   type ID TEXT    focuses the field, replaces its text and presses Enter, which ends the edit
+//   type ID TEXT    focuses the field, deletes its text with Del, types TEXT and presses Enter,
+//                   which ends the edit
 //   check ID        toggles the check box
 //   quit            stops (so does the end of input)
 using System;
@@ -62,7 +63,8 @@ namespace PHONE
                 else if (WORDS[0] == "type" && VIEW is EditText FIELD)
                 {
                     FIELD.RequestFocus();
-                    FIELD.Text = WORDS.Length > 2 ? WORDS[2] : "";
+                    for (int i = FIELD.Text.Length; i > 0; i--) { FIELD.OnKeyDown(Keycode.Del); }
+                    FIELD.Text += WORDS.Length > 2 ? WORDS[2] : "";
                     FIELD.OnKeyDown(Keycode.Enter);
                     FIELD.ClearFocus();
                 }
