@@ -43,8 +43,8 @@ namespace MELVOMEX
 
             activity = mainActivity; 
 
-            // The timer is static, so every instance adds its REFRESH to the same timer. It stays
-            // off until SHOW sets ENTERED.
+            // Each instance has its own timer for its REFRESH. It stays off until SHOW sets
+            // ENTERED.
             if (TimerRefreshCONTROLS != null)
             {
                 TimerRefreshCONTROLS.Elapsed += new System.Timers.ElapsedEventHandler(REFRESH);
@@ -71,7 +71,7 @@ namespace MELVOMEX
         /// System.Timers.Timer raises Elapsed on a thread-pool thread, not the UI thread, every 100
         /// ms while enabled.
         /// </summary>
-        public static System.Timers.Timer TimerRefreshCONTROLS = new System.Timers.Timer(100);
+        public System.Timers.Timer TimerRefreshCONTROLS = new System.Timers.Timer(100);
         public void SHOW()
         {
             if (activity == null) return;
@@ -245,8 +245,7 @@ namespace MELVOMEX
 
         bool _ENTERED = false;
         /// <summary>
-        /// Setting this starts or stops the shared static timer, so it affects every FORM_HOME
-        /// instance at once.
+        /// Setting this starts or stops this page's timer.
         /// </summary>
         public bool ENTERED {
             get

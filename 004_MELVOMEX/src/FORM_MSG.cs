@@ -33,8 +33,8 @@ namespace MELVOMEX
 
             activity = mainActivity;
          
-            // The timer is static and shared by all instances; each constructor adds one more
-            // REFRESH handler to it. It stays off until SHOW sets ENTERED.
+            // Each instance has its own timer for its REFRESH. It stays off until SHOW sets
+            // ENTERED.
             if (TimerRefreshCONTROLS != null)
             {
                 TimerRefreshCONTROLS.Elapsed += new System.Timers.ElapsedEventHandler(REFRESH);
@@ -56,7 +56,7 @@ namespace MELVOMEX
         /// </summary>
         const int ID_BUTTON_NEXT_FORM = 2131230847;
         const int ID_BUTTON_PREV_FORM = 2131230850;
-        public static System.Timers.Timer TimerRefreshCONTROLS = new System.Timers.Timer(100);
+        public System.Timers.Timer TimerRefreshCONTROLS = new System.Timers.Timer(100);
         public void SHOW()
         {
             try

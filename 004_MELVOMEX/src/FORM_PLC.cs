@@ -78,8 +78,7 @@ namespace MELVOMEX
 
             activity = mainActivity;
 
-            // Static timer shared by all FORM_PLC instances; each constructor adds another REFRESH
-            // handler to it.
+            // Each instance has its own timer for its REFRESH.
             if (TimerRefreshCONTROLS != null)
             {
                 TimerRefreshCONTROLS.Elapsed += new System.Timers.ElapsedEventHandler(REFRESH);
@@ -156,7 +155,7 @@ namespace MELVOMEX
         const int ID_BUTTON_THIS = 2131230850;
         const int ID_BUTTON_NEXT_FORM = Resource.Id.BUTTON_MSG;
         const int ID_BUTTON_PREV_FORM = 2131230847;
-        public static System.Timers.Timer TimerRefreshCONTROLS = new System.Timers.Timer(100);
+        public System.Timers.Timer TimerRefreshCONTROLS = new System.Timers.Timer(100);
         public void SHOW()
         {
             try
@@ -542,7 +541,7 @@ namespace MELVOMEX
 
         bool _ENTERED = false;
         /// <summary>
-        /// Setting this starts or stops the static timer shared by every FORM_PLC instance.
+        /// Setting this starts or stops this page's timer.
         /// </summary>
         public bool ENTERED {
             get

@@ -61,6 +61,20 @@ namespace MELVOMEX
 
             PLC_FORM.SHOW();
         }
+
+        /// <summary>
+        /// Stops the refresh, the pages' timers and the controller link, so nothing runs on for an
+        /// activity that is gone.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            Timer_REFRESH.Stop();
+            HOME?.EXIT();
+            PLC_FORM?.EXIT();
+            MSG_FORM?.EXIT();
+            if (PLC_FORM?.PLC1 != null) PLC_FORM.PLC1.MODULE.ENABLE = false;
+            base.OnDestroy();
+        }
         private void MAIN_REFRESH(object? sender, ElapsedEventArgs e)
         {
             try
@@ -76,7 +90,7 @@ namespace MELVOMEX
 
         int LAYOUT_NUMBER=0;
         int LAYOUT_CHANGE_COUNT=0;
-        static System.Timers.Timer Timer_REFRESH = new(50);
+        System.Timers.Timer Timer_REFRESH = new(50);
         /// <summary>
         /// Runs each tick, so home gets the controller connection once that screen has one, and any
         /// replacement.

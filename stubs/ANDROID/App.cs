@@ -60,6 +60,14 @@ namespace Android.App
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
 
+        /// <summary>
+        /// Ends the activity as Android does when the user leaves it; the launcher calls it on the
+        /// UI thread.
+        /// </summary>
+        public void PerformDestroy() { OnDestroy(); }
+
+        protected virtual void OnDestroy() { }
+
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 
         public void SetContentView(int layoutResID) { ContentView = LayoutInflater.FromContext(this).Inflate(layoutResID, null, false); }

@@ -5,7 +5,7 @@
 //   type ID TEXT    focuses the field, deletes its text with Del, types TEXT and presses Enter,
 //                   which ends the edit
 //   check ID        toggles the check box
-//   quit            stops (so does the end of input)
+//   quit            ends the activity and stops (so does the end of input)
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +28,7 @@ namespace PHONE
             {
                 if (LINE.Trim() != "") { Console.Write(COMMAND(ACTIVITY, LINE)); }
             }
+            QUIT(ACTIVITY);
         }
 
         public static Activity START()
@@ -36,6 +37,8 @@ namespace PHONE
             ON_UI_THREAD(ACTIVITY, () => ACTIVITY.PerformCreate(null));
             return ACTIVITY;
         }
+
+        public static void QUIT(Activity ACTIVITY) { ON_UI_THREAD(ACTIVITY, () => ACTIVITY.PerformDestroy()); }
 
         // Runs the action on the UI thread and waits for it.
         static void ON_UI_THREAD(Activity ACTIVITY, Action ACTION)

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Android.App;
 using MY_CLASS2;
 using Xunit;
@@ -113,6 +114,18 @@ namespace MELVOMEX.Tests
             string MESSAGES = LINE("txtMSG");
             int OPEN = MESSAGES.IndexOf("PORT IS OPEN: 127.0.0.1:" + DEVICE.PORT);
             Assert.InRange(OPEN, 0, MESSAGES.IndexOf("Connection refused"));
+        }
+
+        [Fact]
+        public void AN_ENDED_APP_REFRESHES_ITS_SCREEN_NO_MORE()
+        {
+            Activity ENDED = PHONE.PHONE.START();
+            string STATUS = "PLC_STATUS TextView \"CONNECTED\"";
+            Assert.True(DEVICE.WAIT(() => PHONE.PHONE.COMMAND(ENDED, "show").Contains(STATUS)));
+            PHONE.PHONE.QUIT(ENDED);
+            PHONE.PHONE.COMMAND(ENDED, "check PLC_ENABLED");
+            Thread.Sleep(1000);
+            Assert.Contains(STATUS, PHONE.PHONE.COMMAND(ENDED, "show"));
         }
 
         [Fact]
