@@ -53,7 +53,8 @@ namespace MY_CLASS2.MODBUS
                 Socket S = new Socket(SocketType.Stream, ProtocolType.Tcp);
                 S.NoDelay = true;
                 S.Connect(IP, PORT);
-                SOCKET = S;
+                // Of two connects that overlap, the later one keeps its link and closes the other.
+                Interlocked.Exchange(ref SOCKET, S)?.Close();
                 new Thread(() => RECEIVE(S)) { IsBackground = BACKGROUND }.Start();
             }
             catch (Exception EX) { ERROR.ERR(EX); }

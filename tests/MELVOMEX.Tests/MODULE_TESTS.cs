@@ -95,7 +95,8 @@ namespace MELVOMEX.Tests
         public void A_FAULT_MESSAGE_DOES_NOT_STOP_THE_REPLIES_AFTER_IT()
         {
             // A device whose first reply has a byte count that does not fit; every later read of
-            // input registers is answered with 9s.
+            // input registers is answered with 9s. It serves one link at a time; a link the
+            // module drops ends with a reset.
             TcpListener LISTENER = new TcpListener(IPAddress.Loopback, 0);
             LISTENER.Start();
             Task.Run(() =>
@@ -104,19 +105,22 @@ namespace MELVOMEX.Tests
                 {
                     using Socket S = LISTENER.AcceptSocket();
                     byte[] REQUEST = new byte[12];
-                    while (S.Receive(REQUEST) == 12)
+                    try
                     {
-                        byte[] REPLY = new byte[9 + 2 * REQUEST[11]];
-                        Array.Copy(REQUEST, REPLY, 8);
-                        REPLY[5] = (byte)(REPLY.Length - 6);
-                        REPLY[8] = (byte)(2 * REQUEST[11] + (N++ == 0 ? 1 : 0));
-                        for (int i = 10; i < REPLY.Length; i += 2) { REPLY[i] = 9; }
-                        S.Send(REPLY);
+                        while (S.Receive(REQUEST) == 12)
+                        {
+                            byte[] REPLY = new byte[9 + 2 * REQUEST[11]];
+                            Array.Copy(REQUEST, REPLY, 8);
+                            REPLY[5] = (byte)(REPLY.Length - 6);
+                            REPLY[8] = (byte)(2 * REQUEST[11] + (N++ == 0 ? 1 : 0));
+                            for (int i = 10; i < REPLY.Length; i += 2) { REPLY[i] = 9; }
+                            S.Send(REPLY);
+                        }
                     }
+                    catch (SocketException) { }
                 }
             });
             MODBUS_MODULE_CODE MODULE = new MODBUS_MODULE_CODE();
-            MODULE.TRY_TO_CONNECT_Interval = 100;
             MODULE.RUN_REQUEST_Interval = 20;
             MODULE.INPUT_REGISTER_COUNT = 10;
             MODULE.event_READ_PLC += (s, e) => MODULE.READ_IR(0, 3);
