@@ -120,8 +120,8 @@ namespace MY_CLASS2
 
         #region "FIFO BUFFER ARRAY"
         /// <summary>
-        /// Shift-based queue of objects. POINTER is public and is the next write slot, so it counts the
-        /// items; a pop on an empty buffer makes it -1, and a push at -1 writes slot 0.
+        /// Shift-based queue of objects. POINTER is public and is the next write slot, so it counts
+        /// the items; a pop on an empty buffer makes it -1, and a push at -1 writes slot 0.
         /// </summary>
         public class FIFO_BUFFER
         {

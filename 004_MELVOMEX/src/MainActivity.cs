@@ -75,6 +75,7 @@ namespace MELVOMEX
             if (PLC_FORM?.PLC1 != null) PLC_FORM.PLC1.MODULE.ENABLE = false;
             base.OnDestroy();
         }
+
         private void MAIN_REFRESH(object? sender, ElapsedEventArgs e)
         {
             try
