@@ -614,7 +614,8 @@ namespace MY_PLC_NET2
             try
             {
                 Boolean ALARMSOUNDenabled = true;
-                // The error event is raised only while the alarm sound is enabled and the alarm is on.
+                // The error event is raised only while the alarm sound is enabled and the alarm is
+                // on.
                 if (PARAM != null) ALARMSOUNDenabled = PARAM.GET("ALARM_SOUND_enabled").TO_BOOL();
                 string SOUND = "SSSS";
                 if (ALARMSOUNDenabled && _ALARM) EVENT_ERROR?.Invoke(SOUND, EventArgs.Empty);
